@@ -218,6 +218,8 @@ namespace SilverlightGadgetDocked
                     {
                         try
                         {
+                            // A view on the newest slot stays there, whichever reply came first.
+                            bool onNewest = currentIndex == maxIndex;
                             // maxIndex and dataUsage are reset before parsing, so a failed or
                             // empty reply leaves no hourly data rather than the previous day's.
                             maxIndex = 0;
@@ -253,6 +255,10 @@ namespace SilverlightGadgetDocked
                                     // Hourly entries occupy indices 0 to maxIndex-1. Index
                                     // maxIndex itself stands for the quick-text latest figure.
                                     maxIndex = dataUsage.Count();
+                                    if (onNewest)
+                                    {
+                                        currentIndex = maxIndex;
+                                    }
                                     ToolTipService.SetToolTip(tbCapacityAndUsage, string.Format("本日のピーク({0}時台)\n{1}万kW・{2:0.0}%",
                                         maxHour, tenMan, kilo));
                                 }
