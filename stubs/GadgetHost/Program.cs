@@ -82,9 +82,12 @@ namespace GadgetHost
                     // The settings page writes its fields only when the dialog closes with OK.
                     HtmlPage.Invoke(GadgetEvents, "OnShowSettings");
                     CloseAction action = words[1] == "ok" ? CloseAction.OK : CloseAction.Cancel;
-                    foreach (string[] pair in words.Skip(2).Select(word => word.Split('=', 2)).Where(p => action == CloseAction.OK))
+                    if (action == CloseAction.OK)
                     {
-                        SilverlightGadget.Settings[pair[0]] = pair[1];
+                        foreach (string[] pair in words.Skip(2).Select(word => word.Split('=', 2)))
+                        {
+                            SilverlightGadget.Settings[pair[0]] = pair[1];
+                        }
                     }
                     HtmlPage.Invoke(GadgetEvents, "OnSettingsClosed", action);
                     break;
