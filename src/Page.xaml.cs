@@ -184,8 +184,8 @@ namespace SilverlightGadgetDocked
         /// </summary>
         private void GetUsage()
         {
-            // Checks the network up to twice, sleeping 5 s after each failed check, so this can
-            // block for up to 10 s. retry reaches 0 only when both checks fail.
+            // Checks the network up to twice, without waiting, as this runs on the UI thread.
+            // retry reaches 0 only when both checks fail.
             int retry = 2;
             for (; retry > 0; retry--)
             {
@@ -193,7 +193,6 @@ namespace SilverlightGadgetDocked
                 {
                     break;
                 }
-                Thread.Sleep(5000);
             }
             if (retry == 0)
             {
@@ -282,7 +281,6 @@ namespace SilverlightGadgetDocked
                 {
                     break;
                 }
-                Thread.Sleep(5000);
             }
             if (retry == 0)
             {
@@ -335,7 +333,6 @@ namespace SilverlightGadgetDocked
                 {
                     break;
                 }
-                Thread.Sleep(5000);
             }
             if (retry == 0)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Threading;
@@ -117,6 +118,16 @@ namespace SilverlightGadgetDocked.Tests
             page.Dispatcher.Invoke(() => page.Raise("SizeChanged", new SizeChangedEventArgs(new Size(200, 200))));
             SilverlightGadget.Docked = true;
             Assert.Equal(new Size(140, 90), SilverlightGadget.RequestedSize);
+        }
+
+        [Fact]
+        public void OfflineStartDoesNotBlockTheUIThread()
+        {
+            // unshare -n: the host has only loopback, which is down.
+            Process host = Process.Start(new ProcessStartInfo("unshare", "-n dotnet GadgetHost.dll") { RedirectStandardInput = true });
+            host.StandardInput.Close();
+            Assert.True(host.WaitForExit(5000));
+            Assert.Equal(0, host.ExitCode);
         }
 
         [Fact]
