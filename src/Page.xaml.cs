@@ -263,7 +263,7 @@ namespace SilverlightGadgetDocked
                                 }
                             }
                         }
-                        catch { }
+                        catch { dataUsage = null; }
                     };
                 webClient.OpenReadAsync(new Uri(url));
             }
