@@ -241,14 +241,14 @@ namespace SilverlightGadgetDocked
                                         dataUsage.Add(j);
                                         // Strict less-than means that on a tie the earlier hour
                                         // stays the peak.
-                                        if (tenMan < (double)(double)j["usage"])
+                                        if (tenMan < (double)j["usage"])
                                         {
                                             DateTime dtPeakTime = DateTime.Parse((string)j["entryfor"]);
                                             maxHour = dtPeakTime.ToLocalTime().Hour;
-                                            tenMan = (double)(double)j["usage"];
+                                            tenMan = (double)j["usage"];
                                             // Peak as a percentage of capacity. For example, usage
                                             // 4000 with capacity 5000 gives 80.0 in the tooltip.
-                                            kilo = (double)(double)j["usage"] / (double)(double)j["capacity"] * 100;
+                                            kilo = (double)j["usage"] / (double)j["capacity"] * 100;
                                         }
                                     }
                                     // Hourly entries occupy indices 0 to maxIndex-1. Index
@@ -454,7 +454,7 @@ namespace SilverlightGadgetDocked
                         return;
                     }
                     tbTime.Text = strTime;
-                    tbUsage.Text = string.Format("{0:0.0%}", (double)(double)param["usage"] / (double)(double)param["capacity"]);
+                    tbUsage.Text = string.Format("{0:0.0%}", (double)param["usage"] / (double)param["capacity"]);
                     tbCapacityAndUsage.Text = string.Format("{0}万kW / {1}万kW", param["usage"], param["capacity"]);
                     imgUnchecked.Visibility = System.Windows.Visibility.Collapsed;
                     imgChecked.Visibility = System.Windows.Visibility.Collapsed;
@@ -478,7 +478,7 @@ namespace SilverlightGadgetDocked
                     {
                         tbTime.FontWeight = FontWeights.Normal;
                     }
-                    kfValue.Value = (double)(double)param["usage"] / (double)(double)param["capacity"] * 100;
+                    kfValue.Value = (double)param["usage"] / (double)param["capacity"] * 100;
                     kfDummyHigh.Value = kfValue.Value + 5;
                     kfDummyLow.Value = kfValue.Value - 3;
                     pbUsage.Visibility = System.Windows.Visibility.Visible;
