@@ -159,7 +159,7 @@ namespace SilverlightGadgetDocked
         {
             get
             {
-                return (Visibility == Visibility.Visible ? true : false);
+                return (Visibility == Visibility.Visible);
             }
             set
             {
