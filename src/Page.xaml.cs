@@ -233,9 +233,9 @@ namespace SilverlightGadgetDocked
                                 {
                                     dataUsage = new JsonArray();
                                     int maxHour = 0;
-                                    double tenMan, kilo;
+                                    double tenMan, peakPercent;
                                     tenMan = 0;
-                                    kilo = 0;
+                                    peakPercent = 0;
                                     foreach (JsonValue j in jsn.Where(x => (int)x["usage"] > 0))
                                     {
                                         dataUsage.Add(j);
@@ -248,7 +248,7 @@ namespace SilverlightGadgetDocked
                                             tenMan = (double)j["usage"];
                                             // Peak as a percentage of capacity. For example, usage
                                             // 4000 with capacity 5000 gives 80.0 in the tooltip.
-                                            kilo = (double)j["usage"] / (double)j["capacity"] * 100;
+                                            peakPercent = (double)j["usage"] / (double)j["capacity"] * 100;
                                         }
                                     }
                                     // Hourly entries occupy indices 0 to maxIndex-1. Index
@@ -259,7 +259,7 @@ namespace SilverlightGadgetDocked
                                         currentIndex = maxIndex;
                                     }
                                     ToolTipService.SetToolTip(tbCapacityAndUsage, string.Format("本日のピーク({0}時台)\n{1}万kW・{2:0.0}%",
-                                        maxHour, tenMan, kilo));
+                                        maxHour, tenMan, peakPercent));
                                 }
                             }
                         }
